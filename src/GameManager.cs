@@ -19,11 +19,14 @@ public class GameManager : MonoBehaviour
     public GameObject mainMenuCanvas, uiRoot;
 
     /// <summary>
-    /// Always returns 100, so every "completed levels" threshold that reads it counts as passed.
+    /// The completed levels: the set bits of every group's "Level" key.
     /// </summary>
     public int LevelsCompleted { 
         get {
-            return 100;
+            int count = 0;
+            for (int i = 0; i < levelsConfig.AllGroups.Count; i++)
+                count += CountBits(PlayerPrefs.GetInt("Level" + i, 0));
+            return count;
         } 
     }
 

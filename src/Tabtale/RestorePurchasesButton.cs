@@ -9,6 +9,8 @@ namespace Tabtale
 
         private void Awake()
         {
+            button = GetComponent<Button>();
+            button.onClick.AddListener(OnClick);
             gameObject.SetActive(false);
         }
 

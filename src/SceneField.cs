@@ -1,0 +1,7 @@
+/// <summary>
+/// A serializable reference to a scene asset.
+/// </summary>
+[System.Serializable]
+public class SceneField
+{
+}

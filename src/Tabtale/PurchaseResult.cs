@@ -1,0 +1,8 @@
+namespace Tabtale
+{
+    public class PurchaseResult
+    {
+        public bool success;
+        public string id;
+    }
+}
