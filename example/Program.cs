@@ -43,9 +43,7 @@ public static class Commands
                 Host.Run(number(1));
                 return "";
             case "touch":
-                s_finger = new Vector3(number(1), number(2));
-                Host.Press(Camera.main.WorldToScreenPoint(s_finger));
-                Host.Frame();
+                Touch(new Vector3(number(1), number(2)));
                 return "";
             case "drag":
                 Drag(new Vector3(number(1), number(2)));
@@ -72,6 +70,13 @@ public static class Commands
             default:
                 return "commands: wait S, touch X Y, drag X Y, release, click NAME [N], type NAME TEXT, back, show";
         }
+    }
+
+    public static void Touch(Vector3 world)
+    {
+        s_finger = world;
+        Host.Press(Camera.main.WorldToScreenPoint(world));
+        Host.Frame();
     }
 
     /// <summary>

@@ -23,7 +23,7 @@ public static class Scenes
     {
         new[] { new[] { 0f, 0f, 1.8f, -90f, 30f, 4f } },
         new[] { new[] { 0f, 0f, 1.8f, -60f, -30f, 5f } },
-        new[] { new[] { 0f, 1.6f, 1.2f, -90f, 30f, 4f }, new[] { 0f, -1.8f, 1.2f, 90f, 30f, 4f } },
+        new[] { new[] { 0f, 1.9f, 1.2f, -90f, 30f, 4f }, new[] { 0f, -2.1f, 1.2f, 90f, 30f, 4f } },
         new[] { new[] { 0f, 0f, 1.8f, -90f, 30f, 6f } },
         new[] { new[] { 0f, 0f, 1.8f, 180f, 30f, 5f } },
     };
@@ -174,20 +174,22 @@ public static class Scenes
 
     /// <summary>
     /// The winning route of each rope goes from its anchor round its pins to its dock; WinCheck boxes
-    /// stand on every point of it and between every two.
+    /// stand on every point of it and between every two. Each rope may reach 1.4 times the length of all
+    /// the level's routes, which linked ropes share.
     /// </summary>
     private static void Level(int scene)
     {
+        var routes = Levels[scene - 1].Select(spec => Enumerable.Range(0, (int)spec[5] + 1).Select(i => OnCircle(spec, i)).ToList()).ToList();
+        float length = routes.Sum(route => route.Zip(route.Skip(1), Vector3.Distance).Sum()) * 1.4f;
         var board = Obj("Level", null, typeof(MeshRenderer));
         LevelUi(scene, board.GetComponent<MeshRenderer>());
         var pins = Obj("Pins", null);
         pins.layer = WinCheckLayer;
         var ropes = Obj("Ropes", null, typeof(CompletionVerifier), typeof(HintSystem));
         var made = new List<PullRope>();
-        foreach (var spec in Levels[scene - 1])
+        foreach (var route in routes)
         {
-            var route = Enumerable.Range(0, (int)spec[5] + 1).Select(i => OnCircle(spec, i)).ToList();
-            var rope = Rope(ropes.transform, route[0], route.Zip(route.Skip(1), Vector3.Distance).Sum() * 1.5f);
+            var rope = Rope(ropes.transform, route[0], length);
             rope.requiredPins.AddRange(route.Skip(1).Select((p, i) => Pin(pins.transform, p, i == route.Count - 2, true).transform));
             for (int i = 0; i < route.Count; i++)
             {
@@ -217,6 +219,7 @@ public static class Scenes
         {
             var group = Button(name, ui.transform, onClick).gameObject.AddComponent<CanvasGroup>();
             group.alpha = 0;
+            group.interactable = false;
             group.gameObject.SetActive(false);
             return group;
         };
@@ -246,7 +249,7 @@ public static class Scenes
         var handle = Obj("Handle", go.transform, typeof(CircleCollider2D), typeof(Docking), typeof(LineRenderer), typeof(Rigidbody2D));
         handle.GetComponent<CircleCollider2D>().radius = 1f;
         Obj("Tip", handle.transform);
-        var range = Obj("Range", handle.transform, typeof(CircleCollider2D));
+        var range = Obj("HandleRange", handle.transform, typeof(CircleCollider2D));
         range.tag = "Player";
         range.layer = IgnoreRaycastLayer;
         range.GetComponent<CircleCollider2D>().isTrigger = true;
