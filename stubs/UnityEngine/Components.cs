@@ -103,11 +103,6 @@ namespace UnityEngine
         {
             Array.Copy(positions, m_Positions, Math.Min(positions.Length, m_Positions.Length));
         }
-
-        public Vector3 GetPosition(int index)
-        {
-            return m_Positions[index];
-        }
     }
 
     public class ParticleSystem : Component

@@ -111,8 +111,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider;
-        public Vector3 point;
-        public float distance;
     }
 
     public static class Physics
@@ -149,7 +147,7 @@ namespace UnityEngine
                     far = System.Math.Min(far, System.Math.Max(t1, t2));
                 }
                 if (!inside && near <= far)
-                    hits.Add(new RaycastHit { collider = box, distance = near, point = origin + direction * near });
+                    hits.Add(new RaycastHit { collider = box });
             }
             return hits.ToArray();
         }

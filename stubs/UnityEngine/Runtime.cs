@@ -10,7 +10,6 @@ namespace UnityEngine
     public enum RuntimePlatform
     {
         OSXEditor = 0,
-        WindowsEditor = 7,
         IPhonePlayer = 8,
         Android = 11,
         LinuxPlayer = 13
@@ -29,19 +28,9 @@ namespace UnityEngine
         Escape = 27
     }
 
-    public enum TouchPhase
-    {
-        Began,
-        Moved,
-        Stationary,
-        Ended,
-        Canceled
-    }
-
     public struct Touch
     {
         public Vector2 position;
-        public TouchPhase phase;
     }
 
     public static class Time
@@ -61,7 +50,7 @@ namespace UnityEngine
         {
             if (index >= touchCount)
                 throw new ArgumentException("Index out of bounds.");
-            return new Touch { position = Host.touchPosition, phase = TouchPhase.Moved };
+            return new Touch { position = Host.touchPosition };
         }
 
         public static bool GetKeyDown(KeyCode key)
@@ -173,13 +162,10 @@ namespace UnityEngine
 
     public class AsyncOperation
     {
-        public bool isDone { get; private set; }
-
         public event Action<AsyncOperation> completed;
 
         internal void Complete()
         {
-            isDone = true;
             completed?.Invoke(this);
         }
     }

@@ -101,16 +101,6 @@ namespace UnityEngine
         public static bool operator ==(Vector3 a, Vector3 b) { return (a - b).magnitude < 1e-5f; }
         public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
 
-        public override bool Equals(object other)
-        {
-            return other is Vector3 v && v.x == x && v.y == y && v.z == z;
-        }
-
-        public override int GetHashCode()
-        {
-            return (x, y, z).GetHashCode();
-        }
-
         public override string ToString()
         {
             return string.Format(CultureInfo.InvariantCulture, "({0:0.##}, {1:0.##}, {2:0.##})", x, y, z);
@@ -146,20 +136,6 @@ namespace UnityEngine
         public static Color white { get { return new Color(1, 1, 1); } }
         public static Color black { get { return new Color(0, 0, 0); } }
         public static Color yellow { get { return new Color(1, 0.92156863f, 0.015686275f); } }
-        public static Color clear { get { return new Color(0, 0, 0, 0); } }
-
-        public static bool operator ==(Color x, Color y) { return x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a; }
-        public static bool operator !=(Color x, Color y) { return !(x == y); }
-
-        public override bool Equals(object other)
-        {
-            return other is Color c && c == this;
-        }
-
-        public override int GetHashCode()
-        {
-            return (r, g, b, a).GetHashCode();
-        }
 
         public override string ToString()
         {
@@ -196,9 +172,7 @@ namespace UnityEngine
         public const float Rad2Deg = 57.29578f;
 
         public static int Max(int a, int b) { return Math.Max(a, b); }
-        public static float Max(float a, float b) { return Math.Max(a, b); }
         public static int Min(int a, int b) { return Math.Min(a, b); }
-        public static float Min(float a, float b) { return Math.Min(a, b); }
         public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
         public static float Clamp01(float v) { return v < 0 ? 0 : v > 1 ? 1 : v; }
 
@@ -221,11 +195,6 @@ namespace UnityEngine
         public static int Range(int minInclusive, int maxExclusive)
         {
             return minInclusive < maxExclusive ? random.Next(minInclusive, maxExclusive) : minInclusive;
-        }
-
-        public static float Range(float min, float max)
-        {
-            return min + (float)random.NextDouble() * (max - min);
         }
     }
 
