@@ -89,10 +89,15 @@ namespace UnityEngine
             {
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (t.IsValueType || (!f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField)))))
+                    if (t.IsValueType || IsSerialized(f))
                         f.SetValue(to, CopyValue(f.GetValue(from), map));
                 }
             }
+        }
+
+        private static bool IsSerialized(FieldInfo f)
+        {
+            return !f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField)));
         }
 
         /// <summary>
@@ -106,7 +111,7 @@ namespace UnityEngine
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     var type = f.FieldType;
-                    if (f.GetValue(target) != null || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))
+                    if (f.GetValue(target) != null || !IsSerialized(f)
                         || typeof(Object).IsAssignableFrom(type) || typeof(Delegate).IsAssignableFrom(type) || type.IsValueType)
                         continue;
                     if (type.IsArray)
