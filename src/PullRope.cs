@@ -126,6 +126,7 @@ public class PullRope : MonoBehaviour
             LineRenderer.material = GameManager.Instance.stringSkins.GetSkin(PlayerPrefs.GetInt("StringSkin", 0)).material;
         }
 
+        m_cursorPosition = m_handle.transform.position;
         enterPoint = m_handle.transform.position;
 
         m_shadowsRenderer.transform.position = new Vector3(-0.104686801f, -0.148180795f, 0);

@@ -49,6 +49,17 @@ public class RopeTests : GameTest
         Assert.Equal(0, Find("Gauge").GetComponent<Image>().fillAmount);
     }
 
+    [Fact]
+    public void ARopeWhoseLinkedRopeWasNeverTouchedReachesTheWholeSharedLength()
+    {
+        Play(3);
+        var upper = Scenes.Levels[2][0];
+        Pull(upper, upper[5], false);
+        Commands.Drag(new Vector3(-2.8f, -4.9f));
+        Host.Run(1);
+        Assert.InRange(Rope(0).CalculateRopeLength(Rope(0).ConnectedPoints), RopeLength() - 0.3f, RopeLength() + 0.05f);
+    }
+
     private static float RopeLength()
     {
         return Scenes.Levels[2].Sum(spec => spec[2] * 2 * (float)System.Math.Sin(spec[4] * System.Math.PI / 360) * spec[5]) * 1.4f;
