@@ -100,7 +100,7 @@ public class CompletionVerifier : MonoBehaviour
                 Debug.DrawLine(point, point + Vector3.forward, Color.yellow, 2f);
                 // The ray starts half a unit behind the point and casts along forward, so it
                 // passes through the point's depth.
-                var hits = Physics.RaycastAll(point - Vector3.forward / 2f,Vector3.forward,LayerMask.GetMask("WinCheck"));
+                var hits = Physics.RaycastAll(point - Vector3.forward / 2f,Vector3.forward,Mathf.Infinity,LayerMask.GetMask("WinCheck"));
                 // A single sample point that hits nothing fails the whole level.
                 if (hits == null || hits.Length == 0)
                 {

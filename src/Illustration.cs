@@ -29,6 +29,9 @@ public class Illustration : MonoBehaviour
 
     private void OnEnable()
     {
+        // Each illustration draws with its own copy, so the shared UI material is left alone.
+        if (mat == null)
+            GetComponent<UnityEngine.UI.Image>().material = new Material(GetComponent<UnityEngine.UI.Image>().material);
         mat = GetComponent<UnityEngine.UI.Image>().material;
         mat.mainTexture = image;
         mat.color = imageColor;

@@ -95,6 +95,8 @@ public class RopeTests : GameTest
         Assert.Equal("missionCompleted", completed.name);
         Assert.Equal(new object[] { "2", 1, 0, 0, 1 }, new[] { "missionID", "tryCounter", "useHint", "skippedLevel", "numberOfStrings" }.Select(k => completed.data[k]));
         Assert.NotNull(Find("Illustration"));
+        Assert.Equal("Illustration 2", Find("Illustration").GetComponent<Image>().material.mainTexture.name);
+        Assert.Null(Find("Skip").GetComponent<Image>().material.mainTexture);
         Assert.Null(GameObject.Find("Level"));
         Assert.Contains("achievementWon", Sdk.LocationManager.Shown);
         var next = Find("Skip").GetComponent<CanvasGroup>();
@@ -115,6 +117,20 @@ public class RopeTests : GameTest
         Assert.True(Rope().IsDocked);
         Assert.Null(Find("Illustration"));
         Assert.NotNull(GameObject.Find("Level"));
+
+        // Nor does the right route where a part of the shape has its collider off the WinCheck layer.
+        Commands.Touch(At(spec, spec[5], spec[2]));
+        Commands.Drag(Vector3.zero);
+        Release();
+        Host.Run(3);
+        var box = GameObject.Find("Pins").GetComponents<BoxCollider>()[2];
+        var stray = new GameObject("Stray").AddComponent<BoxCollider>();
+        stray.center = box.center;
+        stray.size = box.size;
+        Object.Destroy(box);
+        Win(2);
+        Assert.True(Rope().IsDocked);
+        Assert.Null(Find("Illustration"));
     }
 
     [Fact]

@@ -261,10 +261,14 @@ namespace UnityEngine.UI
         public Sprite sprite;
         public float fillAmount = 1f;
         [SerializeField] private Material m_Material;
+        private static readonly Material defaultGraphicMaterial = new Material();
 
+        /// <summary>
+        /// With none of its own set, every image shares the one default material.
+        /// </summary>
         public Material material
         {
-            get { return m_Material ? m_Material : (m_Material = new Material()); }
+            get { return m_Material ? m_Material : defaultGraphicMaterial; }
             set { m_Material = value; }
         }
     }
