@@ -106,7 +106,7 @@ public class Pin : MonoBehaviour
     }
 
     /// <summary>
-    /// Only the "Player" tag shows the range, but exit hides it for any collider leaving.
+    /// Only the "Player" tag shows and hides the range; Dock hides it with a null collider.
     /// </summary>
     void OnTriggerEnter2D(Collider2D collision)
     {
@@ -122,6 +122,9 @@ public class Pin : MonoBehaviour
 
     public void OnTriggerExit2D(Collider2D collision)
     {
+        if (collision != null && !collision.CompareTag("Player"))
+            return;
+
         if (m_range)
         {
             m_range.SetActive(false);
@@ -223,7 +226,7 @@ public class Pin : MonoBehaviour
             IsOn = false;
             pinGlow.SetActive(false);
         }
-        if (m_hintActive)
+        if (m_hintActive && !IsOn)
         {
             hintParticle.gameObject.layer = LayerMask.NameToLayer("Default");
         }

@@ -334,6 +334,7 @@ public class PullRope : MonoBehaviour
         if (distance >= m_ropeLength - 0.1f)
         {
             m_lengthIndicator.fillAmount = 0f;
+            m_limitReached.SetActive(true);
         }
         else
         {
@@ -778,7 +779,7 @@ public class PullRope : MonoBehaviour
         if (FullPinList.Count > 0)
         {
             int size = ConnectedPoints.Length;
-            for (int i = ConnectedPoints.Length - (checkAll ? 1 : 2); i > 1; i--)
+            for (int i = ConnectedPoints.Length - (checkAll ? 1 : 2); i > 0; i--)
             {
                 var dist = Vector2.Distance(ConnectedPoints[i], m_lastPin.transform.position);
                 if (dist < 0.16f)
