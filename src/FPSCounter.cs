@@ -11,7 +11,7 @@ using UnityEngine.UI;
 public class FPSCounter : MonoBehaviour
 {
     private TextMeshProUGUI label;
-    private float[] lastFpsFloats;
+    private float[] lastFrameTimes;
     private int index;
 
     public int sampleCount = 60;
@@ -19,7 +19,7 @@ public class FPSCounter : MonoBehaviour
     private void Awake()
     {
         // sampleCount is read only here. Changing it later does not resize the buffer.
-        lastFpsFloats = new float[sampleCount];
+        lastFrameTimes = new float[sampleCount];
         label = GetComponent<TextMeshProUGUI>();
     }
 
@@ -45,15 +45,15 @@ public class FPSCounter : MonoBehaviour
 
     private float GetAverageFps()
     {
-        lastFpsFloats[index] = Time.deltaTime;
+        lastFrameTimes[index] = Time.deltaTime;
         index++;
-        if (index >= lastFpsFloats.Length)
+        if (index >= lastFrameTimes.Length)
         {
             index = 0;
         }
 
         // Frame times are averaged, then inverted. For example, 60 samples summing to 1.0 s gives
         // 60.
-        return 1f / (lastFpsFloats.Sum() / lastFpsFloats.Length);
+        return 1f / (lastFrameTimes.Sum() / lastFrameTimes.Length);
     }
 }

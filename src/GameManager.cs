@@ -115,7 +115,7 @@ public class GameManager : MonoBehaviour
         if (m_loadedScene != 0)
             SceneManager.UnloadSceneAsync(m_loadedScene);
         LoadingCanvas.Toggle(true);
-        SceneManager.LoadSceneAsync((levelIndex), LoadSceneMode.Additive).completed += (test) =>
+        SceneManager.LoadSceneAsync((levelIndex), LoadSceneMode.Additive).completed += (operation) =>
         {
             m_loadedScene = levelIndex;
             LoadingCanvas.Toggle(false);
@@ -128,7 +128,7 @@ public class GameManager : MonoBehaviour
     public void LoadMainMenu()
     {
         if (m_loadedScene != 0)
-            SceneManager.UnloadSceneAsync(m_loadedScene).completed += (test) =>
+            SceneManager.UnloadSceneAsync(m_loadedScene).completed += (operation) =>
             {
                 SetMainMenu();
             };

@@ -39,9 +39,9 @@ public class GridManager : MonoBehaviour
 
             if(i != 0)
             {
-                var upateRequirementTransform = Instantiate(m_requirementsPrefab, m_gridContent, false);
-                upateRequirementTransform.UpdateInfo(group, mostUnlockedLevel);
-                requirementsUpdaters.Add(upateRequirementTransform);
+                var requirementsUpdater = Instantiate(m_requirementsPrefab, m_gridContent, false);
+                requirementsUpdater.UpdateInfo(group, mostUnlockedLevel);
+                requirementsUpdaters.Add(requirementsUpdater);
             }
 
             // Example: a group of 5 levels yields buttons (0,1), (2,3) and a single (4), and
@@ -83,7 +83,7 @@ public class GridManager : MonoBehaviour
 
         int mostUnlockedLevel = GameManager.Instance.LevelsCompleted;
 
-        int levelI = 0;
+        int buttonIndex = 0;
         int totalLevelsAdded = 0;
         for (int i = 0; i < orderedGroups.Count; i++)
         {
@@ -96,9 +96,9 @@ public class GridManager : MonoBehaviour
             {
                 var isSingle = (g + 1 >= group.AllLevels.Count);
                 // The debug toggle unlocks every level here but not in PopulateList.
-                buttonLevels[levelI].UpdateInfo(mostUnlockedLevel >= group.requiredLevels || DebugToggleLevels.showAllLevels, i, totalLevelsAdded, group.AllLevels[g], isSingle ? null : group.AllLevels[g + 1]);
+                buttonLevels[buttonIndex].UpdateInfo(mostUnlockedLevel >= group.requiredLevels || DebugToggleLevels.showAllLevels, i, totalLevelsAdded, group.AllLevels[g], isSingle ? null : group.AllLevels[g + 1]);
                 totalLevelsAdded += isSingle ? 1 : 2;
-                levelI++;
+                buttonIndex++;
             }
         }
 

@@ -108,8 +108,8 @@ public class PullRope : MonoBehaviour
         LineRenderer = m_handle.GetComponent<LineRenderer>();
 
         #region Color
-        var baseImageColor = m_startPoint.GetComponent<SpriteRenderer>();
-        LineRenderer.startColor = LineRenderer.endColor = baseImageColor.color = m_ropeColor;
+        var startPointSprite = m_startPoint.GetComponent<SpriteRenderer>();
+        LineRenderer.startColor = LineRenderer.endColor = startPointSprite.color = m_ropeColor;
         m_lengthIndicator.color = Color.white;
         var renderer = m_lengthIndicator.transform.GetComponentInParent<SpriteRenderer>();
         renderer.color = new Color(m_lengthIndicator.color.r, m_lengthIndicator.color.g, m_lengthIndicator.color.b, 0.15f);
@@ -291,11 +291,11 @@ public class PullRope : MonoBehaviour
             for (int i = 0; i < ConnectedPoints.Length; i++)
             {
                 Vector3 point = ConnectedPoints[i];
-                var colliders = Physics2D.OverlapCircle(point, 0.15f, m_collisionMask);
-                if (colliders != null)
+                var pinCollider = Physics2D.OverlapCircle(point, 0.15f, m_collisionMask);
+                if (pinCollider != null)
                 {
-                    FullPinList.Add(colliders.transform);
-                    colliders.transform.GetComponent<Pin>()?.ActivatePin(this);
+                    FullPinList.Add(pinCollider.transform);
+                    pinCollider.transform.GetComponent<Pin>()?.ActivatePin(this);
                 }
             }
             FullPinList.Add(m_lastPin);
@@ -579,12 +579,12 @@ public class PullRope : MonoBehaviour
                 List<Vector3> addedPoints = new List<Vector3>(tempPoints);
                 addedPoints.RemoveAt(addedPoints.Count - 1);
                 addedPoints.AddRange(SmoothLine(points, 0.01f));
-                Vector3[] test = addedPoints.ToArray();
-                LineRenderer.material.mainTextureOffset = new Vector2(-CalculateRopeLength(test), 0);
-                LineRenderer.positionCount = test.Length;
-                LineRenderer.SetPositions(test);
-                m_shadowsRenderer.positionCount = test.Length;
-                m_shadowsRenderer.SetPositions(test);
+                Vector3[] linePoints = addedPoints.ToArray();
+                LineRenderer.material.mainTextureOffset = new Vector2(-CalculateRopeLength(linePoints), 0);
+                LineRenderer.positionCount = linePoints.Length;
+                LineRenderer.SetPositions(linePoints);
+                m_shadowsRenderer.positionCount = linePoints.Length;
+                m_shadowsRenderer.SetPositions(linePoints);
                 deltaTime += Time.deltaTime / time * segmentSpeed;
                 yield return null;
             }
@@ -632,11 +632,11 @@ public class PullRope : MonoBehaviour
             List<Vector3> addedPoints = new List<Vector3>(tempPoints);
             addedPoints.RemoveAt(addedPoints.Count - 1);
             addedPoints.AddRange(SmoothLine(points, 0.01f));
-            Vector3[] test = addedPoints.ToArray();
-            LineRenderer.positionCount = test.Length;
-            LineRenderer.SetPositions(test);
-            m_shadowsRenderer.positionCount = test.Length;
-            m_shadowsRenderer.SetPositions(test);
+            Vector3[] linePoints = addedPoints.ToArray();
+            LineRenderer.positionCount = linePoints.Length;
+            LineRenderer.SetPositions(linePoints);
+            m_shadowsRenderer.positionCount = linePoints.Length;
+            m_shadowsRenderer.SetPositions(linePoints);
 
             if (Vector3.Distance(points[points.Count - 1], m_handle.transform.position) < 0.1f)
             {
@@ -816,11 +816,11 @@ public class PullRope : MonoBehaviour
     void Dock(Transform pin)
     {
         ResetPoints();
-        float rope = CalculateRopeLength(ConnectedPoints);
+        float ropeLength = CalculateRopeLength(ConnectedPoints);
 
         // Docking back onto the anchor's own position is refused while the rope is shorter than
         // 0.5.
-        if (pin.position == m_startPoint.transform.position && rope < 0.5f)
+        if (pin.position == m_startPoint.transform.position && ropeLength < 0.5f)
             return;
 
 

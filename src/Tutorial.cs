@@ -152,13 +152,13 @@ public class Tutorial : MonoBehaviour
         // angle is below 179.5. That includes every negative angle.
         if (ConnectedPoints.Length > 2)
         {
-            var one = ConnectedPoints[ConnectedPoints.Length - 1] -
+            var toEnd = ConnectedPoints[ConnectedPoints.Length - 1] -
                            ConnectedPoints[ConnectedPoints.Length - 2];
-            var two = ConnectedPoints[ConnectedPoints.Length - 3] -
+            var toPrevious = ConnectedPoints[ConnectedPoints.Length - 3] -
                                ConnectedPoints[ConnectedPoints.Length - 2];
 
-            float angle = Mathf.DeltaAngle(Mathf.Atan2(one.y, one.x) * Mathf.Rad2Deg,
-                Mathf.Atan2(two.y, two.x) * Mathf.Rad2Deg);
+            float angle = Mathf.DeltaAngle(Mathf.Atan2(toEnd.y, toEnd.x) * Mathf.Rad2Deg,
+                Mathf.Atan2(toPrevious.y, toPrevious.x) * Mathf.Rad2Deg);
 
             direction = (ConnectedPoints[ConnectedPoints.Length - 1] -
                          Vector3.Lerp(ConnectedPoints[ConnectedPoints.Length - 3], ConnectedPoints[ConnectedPoints.Length - 2],
