@@ -115,7 +115,7 @@ public class GameManager : MonoBehaviour
         if (m_loadedScene != 0)
             SceneManager.UnloadSceneAsync(m_loadedScene);
         LoadingCanvas.Toggle(true);
-        SceneManager.LoadSceneAsync((levelIndex), LoadSceneMode.Additive).completed += (operation) =>
+        SceneManager.LoadSceneAsync(levelIndex, LoadSceneMode.Additive).completed += (operation) =>
         {
             m_loadedScene = levelIndex;
             LoadingCanvas.Toggle(false);

@@ -82,10 +82,10 @@ public class LevelManager : MonoBehaviour, TabTale.IBackButtonHandler
     /// </summary>
     private IEnumerator Start()
     {
-        SendDeltaEvent.LogMissionStarted((m_levelIdx).ToString());
+        SendDeltaEvent.LogMissionStarted(m_levelIdx.ToString());
         // Tall screens, width/height at most 0.5 (for example 1080x2160), get a closer camera and
         // a resized shadow and illustration.
-        if((float)Screen.width / (float)Screen.height <= 0.5f)
+        if((float)Screen.width / Screen.height <= 0.5f)
         {
             Camera.main.orthographicSize = 4.8f;
             m_blockShadow.rectTransform.anchoredPosition = new Vector2(4.35f, -444f);
@@ -142,7 +142,7 @@ public class LevelManager : MonoBehaviour, TabTale.IBackButtonHandler
         m_skipButton.gameObject.SetActive(false);
         m_skipButton.alpha = 0;
 
-        SendDeltaEvent.LogMissionCompleted((m_levelIdx).ToString(), 0, (m_hintClicked ? 1 : 0), (m_skipClicked ? 1 : 0), pullCount);
+        SendDeltaEvent.LogMissionCompleted(m_levelIdx.ToString(), 0, (m_hintClicked ? 1 : 0), (m_skipClicked ? 1 : 0), pullCount);
 
         m_hintClicked = m_skipClicked = false;
         StartCoroutine(LevelCompleteCoro());
@@ -186,11 +186,11 @@ public class LevelManager : MonoBehaviour, TabTale.IBackButtonHandler
     private void NextClicked() {
         // Progress per group is a bit field under "Level"+group; scene index n sets bit n-1, e.g.
         // scene 3 sets bit 2 (value 4).
-        int levelPassedBitvector = PlayerPrefs.GetInt("Level" + (m_groupIndex), 0);
-        if (!GameManager.Instance.IsBitSet(levelPassedBitvector, (m_levelIdx - 1)))
+        int levelPassedBitvector = PlayerPrefs.GetInt("Level" + m_groupIndex, 0);
+        if (!GameManager.Instance.IsBitSet(levelPassedBitvector, m_levelIdx - 1))
         {
             levelPassedBitvector += (1 << (m_levelIdx - 1));
-            PlayerPrefs.SetInt("Level" + (m_groupIndex), levelPassedBitvector);
+            PlayerPrefs.SetInt("Level" + m_groupIndex, levelPassedBitvector);
         }
         // Scene 1 is the tutorial and moves straight on to scene 2; from scene 2 on the tutorial
         // is marked done and play returns to the menu after an interstitial.

@@ -354,7 +354,7 @@ public class PullRope : MonoBehaviour
         if (distance >= m_ropeLength && !IsDocked && !m_wasDocked)
         {
             float diff = distance - m_ropeLength;
-            Vector3 offset = (m_cursorPosition - ConnectedPoints[ConnectedPoints.Length - 2]);
+            Vector3 offset = m_cursorPosition - ConnectedPoints[ConnectedPoints.Length - 2];
             offset = offset.normalized * diff;
             m_cursorPosition = new Vector3(m_cursorPosition.x - offset.x, m_cursorPosition.y - offset.y, m_cursorPosition.z);
         }
@@ -464,7 +464,7 @@ public class PullRope : MonoBehaviour
         addedPoints.RemoveAt(addedPoints.Count - 1);
         for (int i = 0; i < m_prevPos.Length; i++)
         {
-            float interval = (float)i / (float)m_prevPos.Length;
+            float interval = (float)i / m_prevPos.Length;
             Vector3 pos = Vector3.Lerp(second, last, interval);
             if (m_prevPos[i] == Vector3.zero)
             {
@@ -727,7 +727,7 @@ public class PullRope : MonoBehaviour
 
                 for (int j = 1; j < segments; j++)
                 {
-                    float t = (float)j / (float)segments + i;
+                    float t = (float)j / segments + i;
                     Vector3 interpolatedValue = new Vector3(curveX.Evaluate(t), curveY.Evaluate(t), curveZ.Evaluate(t));
                     points.Add(interpolatedValue);
                 }
@@ -824,8 +824,7 @@ public class PullRope : MonoBehaviour
             return;
 
 
-        var ingore = pin.GetComponentInParent<Pin>();
-        ingore?.OnTriggerExit2D(null);
+        pin.GetComponentInParent<Pin>()?.OnTriggerExit2D(null);
         // The dock collider's parent is treated as the pin being docked to.
         m_lastPin = pin.parent;
         IsDocked = true;

@@ -115,7 +115,7 @@ public class Tutorial : MonoBehaviour
             CalculateOffset(m_handle.position) - Vector3.forward * 0.1f;
 
         var nextToLastPoint = ConnectedPoints[ConnectedPoints.Length - 2];
-        var direction = (m_handle.position - nextToLastPoint);
+        var direction = m_handle.position - nextToLastPoint;
         direction = direction.normalized;
         // The ray is 0.17 shorter than the 2D distance, so pins in the last 0.17 units before the
         // handle are not detected.
@@ -129,7 +129,7 @@ public class Tutorial : MonoBehaviour
         if (hit.collider != null)
         {
             var point = new Vector3(hit.point.x, hit.point.y, 0);
-            var directionFromPinToPoint = (point - hit.transform.position);
+            var directionFromPinToPoint = point - hit.transform.position;
             directionFromPinToPoint = directionFromPinToPoint.normalized;
             // The bend is pushed 0.02 outward from the pin centre so it sits just outside the hit
             // surface.
